@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MelteRa.Enums;
 using MelteRa.Classes;
 using System.Net;
 using Microsoft.Phone.Net.NetworkInformation;

@@ -5,7 +5,6 @@ using Mt.airAD.WindowsPhone.Models;
 using Mt.airAD.WindowsPhone.Views;
 using MelteRa.Classes;
 
-using MelteRa.Origins;
 
 
 

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Controls;
 
 using MelteRa.Classes;
-using MelteRa.Origins;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Info;

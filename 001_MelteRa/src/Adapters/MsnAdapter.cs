@@ -1,7 +1,6 @@
 using System.Windows;
 
 using MelteRa.Classes;
-using MelteRa.Origins;
 
 using Microsoft.Phone.Controls;
 using Com.MSN.Ads.WindowsPhone7.SDK.View;
