@@ -211,7 +211,10 @@ namespace PhoneHost
             if (element is WebBrowser)
             {
                 WebBrowser browser = (WebBrowser)element;
-                sb.Append(' ').Append(browser.Width).Append('x').Append(browser.Height);
+                if (!double.IsNaN(browser.Width))
+                {
+                    sb.Append(' ').Append(browser.Width).Append('x').Append(browser.Height);
+                }
                 sb.Append(' ').Append(browser.Source != null ? browser.Source.ToString() : "(string)");
                 sb.Append(' ').Append(browser.Html);
             }
