@@ -2,6 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
 using PhoneHost;
 using Xunit;
 
@@ -20,8 +23,26 @@ namespace Tests
             get { return mOutput.ToString(); }
         }
 
+        internal static int Count(string text)
+        {
+            string output = Output;
+            int count = 0;
+            for (int i = output.IndexOf(text, StringComparison.Ordinal); i >= 0; i = output.IndexOf(text, i + 1, StringComparison.Ordinal))
+            {
+                count++;
+            }
+            return count;
+        }
+
+        /// <summary>
+        /// Starts the app; the page of the app started before leaves its tree, as if that app had ended.
+        /// </summary>
         internal static Phone Start(string appPath, string answers = "")
         {
+            if (Application.Current != null && Application.Current.RootVisual is ContentControl)
+            {
+                Dispatcher.UI.Invoke(() => ((FrameworkElement)((ContentControl)Application.Current.RootVisual).Content).SetLoaded(false));
+            }
             mOutput = new StringWriter();
             Console.SetOut(TextWriter.Synchronized(mOutput));
             Console.SetIn(new StringReader(answers));

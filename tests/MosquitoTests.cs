@@ -78,7 +78,8 @@ namespace Tests
             MySetting.Duration = 0;
             try
             {
-                StartPlaying();
+                Device.Start(AppPath).Do("tap txbSwitch");
+                Assert.Contains("BackgroundAudioPlayer: playing", Device.Output);
                 Device.Until(() => BackgroundAudioPlayer.Instance.PlayerState == PlayState.Stopped, "the timer to stop the sound");
             }
             finally

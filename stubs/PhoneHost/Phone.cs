@@ -215,8 +215,10 @@ namespace PhoneHost
                 {
                     sb.Append(' ').Append(browser.Width).Append('x').Append(browser.Height);
                 }
-                sb.Append(' ').Append(browser.Source != null ? browser.Source.ToString() : "(string)");
-                sb.Append(' ').Append(browser.Html);
+                if (browser.Html != null)
+                {
+                    sb.Append(' ').Append(browser.Source != null ? browser.Source.ToString() : "(string)").Append(' ').Append(browser.Html);
+                }
             }
             if (element.Visibility == Visibility.Collapsed)
             {
