@@ -18,7 +18,7 @@ namespace Tests
     {
         private static AdServerProcess Server
         {
-            get { return Example.Server; }
+            get { return Example.UseServer(); }
         }
 
         [Fact]
@@ -92,7 +92,7 @@ namespace Tests
             }
             finally
             {
-                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Server.Port);
+                Example.UseServer();
             }
         }
 

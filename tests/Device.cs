@@ -20,7 +20,7 @@ namespace Tests
 
         internal static string Output
         {
-            get { return mOutput.ToString(); }
+            get { return mOutput == null ? string.Empty : mOutput.ToString(); }
         }
 
         internal static int Count(string text)

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Net;
 using System.Windows;
 using System.Windows.Controls;
@@ -15,9 +16,17 @@ namespace Tests
     {
         private static AdServerProcess mServer;
 
-        internal static AdServerProcess Server
+        /// <summary>
+        /// The shared ad server, with the proxy set to it.
+        /// </summary>
+        internal static AdServerProcess UseServer()
         {
-            get { return mServer ?? (mServer = AdServerProcess.Start()); }
+            if (mServer == null)
+            {
+                mServer = AdServerProcess.Start();
+            }
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + mServer.Port);
+            return mServer;
         }
 
         /// <summary>
@@ -25,10 +34,23 @@ namespace Tests
         /// </summary>
         internal static Phone Start()
         {
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Server.Port);
+            UseServer();
             Phone phone = Device.Start(AdServerProcess.Path("ExampleApp"));
-            Device.Until(() => Device.Output.Contains("GHAdSuccess: Html 成功"), "the banner's ad");
+            Device.Until(() =>
+            {
+                bool shown = false;
+                Dispatcher.UI.Invoke(() => shown = Banner().X_AdsContainer.Children.Any(ad => ad.Visibility == Visibility.Visible));
+                return shown;
+            }, "the banner's ad");
             return phone;
+        }
+
+        /// <summary>
+        /// The SeldaDor of the page shown (on the UI thread).
+        /// </summary>
+        internal static SeldaDor Banner()
+        {
+            return (SeldaDor)((PhoneApplicationPage)((PhoneApplicationFrame)Application.Current.RootVisual).Content).FindName("AdBanner");
         }
 
         /// <summary>
@@ -38,9 +60,8 @@ namespace Tests
         {
             Dispatcher.UI.Invoke(() =>
             {
-                PhoneApplicationPage page = (PhoneApplicationPage)((PhoneApplicationFrame)Application.Current.RootVisual).Content;
-                StackPanel root = (StackPanel)page.FindName("LayoutRoot");
-                SeldaDor banner = (SeldaDor)page.FindName("AdBanner");
+                SeldaDor banner = Banner();
+                StackPanel root = (StackPanel)((PhoneApplicationPage)((PhoneApplicationFrame)Application.Current.RootVisual).Content).FindName("LayoutRoot");
                 root.Children.Remove(banner);
                 banner.AdUnitId = unit;
                 root.Children.Insert(0, banner);

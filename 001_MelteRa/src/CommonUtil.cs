@@ -441,7 +441,7 @@ namespace MelteRa
                 + "&sid=" + sid
                 + "&imps=" + imps
                 + "&clicks=" + clicks
-                + "&timezone" + timeZone
+                + "&timezone=" + timeZone
                 + "&time=" + timeZone1;
             return url;
         }

@@ -14,26 +14,10 @@ namespace System.Windows.Navigation
 
     public class NavigationEventArgs : EventArgs
     {
-        internal NavigationEventArgs(object content, Uri uri)
-        {
-            Content = content;
-            Uri = uri;
-        }
-
-        public object Content { get; private set; }
-        public Uri Uri { get; private set; }
     }
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        internal NavigationFailedEventArgs(Uri uri, Exception exception)
-        {
-            Uri = uri;
-            Exception = exception;
-        }
-
-        public Uri Uri { get; private set; }
-        public Exception Exception { get; private set; }
     }
 
     public sealed class NavigationService
@@ -144,7 +128,7 @@ namespace Microsoft.Phone.Controls
                 Console.WriteLine("Frame: navigation to " + source + " failed: " + error.Message);
                 if (NavigationFailed != null)
                 {
-                    NavigationFailed(this, new NavigationFailedEventArgs(source, error));
+                    NavigationFailed(this, new NavigationFailedEventArgs());
                 }
                 return;
             }
@@ -162,7 +146,7 @@ namespace Microsoft.Phone.Controls
             Console.WriteLine("Frame: " + page.Source);
             page.NavigationService = mService;
             SetContentQuietly(page);
-            NavigationEventArgs args = new NavigationEventArgs(page, page.Source);
+            NavigationEventArgs args = new NavigationEventArgs();
             if (Navigated != null)
             {
                 Navigated(this, args);
@@ -189,7 +173,7 @@ namespace Microsoft.Phone.Controls
                 PhoneApplicationPage page = Content as PhoneApplicationPage;
                 if (page != null)
                 {
-                    NavigationEventArgs args = new NavigationEventArgs(page, page.Source);
+                    NavigationEventArgs args = new NavigationEventArgs();
                     page.NavigatedFrom(args);
                     page.NavigatedTo(args);
                 }

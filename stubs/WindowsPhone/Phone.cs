@@ -86,8 +86,7 @@ namespace Microsoft.Phone.Tasks
 {
     public enum MarketplaceContentType
     {
-        Applications,
-        Music
+        Applications
     }
 
     /// <summary>
@@ -358,7 +357,7 @@ namespace System.IO.IsolatedStorage
             }
         }
 
-        public void Save()
+        private void Save()
         {
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
             using (Stream stream = store.CreateFile(FileName))

@@ -71,13 +71,13 @@ namespace Microsoft.Phone.Controls
                         Dispatcher.BeginInvoke(() => Show(uri, html));
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     Dispatcher.BeginInvoke(() =>
                     {
                         if (NavigationFailed != null)
                         {
-                            NavigationFailed(this, new NavigationFailedEventArgs(uri, ex));
+                            NavigationFailed(this, new NavigationFailedEventArgs());
                         }
                     });
                 }
@@ -109,7 +109,7 @@ namespace Microsoft.Phone.Controls
             Html = html;
             if (Navigated != null)
             {
-                Navigated(this, new NavigationEventArgs(null, uri));
+                Navigated(this, new NavigationEventArgs());
             }
             if (!IsScriptEnabled)
             {

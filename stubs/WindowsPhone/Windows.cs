@@ -29,7 +29,6 @@ namespace System.Windows
 
     public enum MessageBoxResult
     {
-        None,
         OK,
         Cancel
     }
@@ -44,13 +43,11 @@ namespace System.Windows
 
     public class DependencyPropertyChangedEventArgs : EventArgs
     {
-        internal DependencyPropertyChangedEventArgs(object oldValue, object newValue)
+        internal DependencyPropertyChangedEventArgs(object newValue)
         {
-            OldValue = oldValue;
             NewValue = newValue;
         }
 
-        public object OldValue { get; private set; }
         public object NewValue { get; private set; }
     }
 
@@ -102,7 +99,7 @@ namespace System.Windows
             mValues[dp] = value;
             if (!Equals(old, value) && dp.Metadata.Callback != null)
             {
-                dp.Metadata.Callback(this, new DependencyPropertyChangedEventArgs(old, value));
+                dp.Metadata.Callback(this, new DependencyPropertyChangedEventArgs(value));
             }
         }
     }
