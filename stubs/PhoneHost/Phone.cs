@@ -36,8 +36,19 @@ namespace PhoneHost
             }
             Phone phone = Start(args[0]);
             string line;
-            while ((line = Console.ReadLine()) != null && phone.Do(line))
+            while ((line = Console.ReadLine()) != null)
             {
+                try
+                {
+                    if (!phone.Do(line))
+                    {
+                        break;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("PhoneHost: " + line + ": " + (ex.InnerException ?? ex).Message);
+                }
             }
             return 0;
         }

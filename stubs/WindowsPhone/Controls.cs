@@ -106,15 +106,8 @@ namespace System.Windows.Controls
             get { return mContent; }
             set
             {
-                if (mContent is UIElement)
-                {
-                    Release((UIElement)mContent);
-                }
+                Replace(mContent as UIElement, value as UIElement);
                 mContent = value;
-                if (value is UIElement)
-                {
-                    Adopt((UIElement)value);
-                }
             }
         }
 
@@ -147,15 +140,8 @@ namespace System.Windows.Controls
             get { return mContent; }
             set
             {
-                if (mContent != null)
-                {
-                    Release(mContent);
-                }
+                Replace(mContent, value);
                 mContent = value;
-                if (value != null)
-                {
-                    Adopt(value);
-                }
             }
         }
 
@@ -337,15 +323,8 @@ namespace System.Windows.Controls.Primitives
             get { return mChild; }
             set
             {
-                if (mChild != null)
-                {
-                    Release(mChild);
-                }
+                Replace(mChild, value);
                 mChild = value;
-                if (value != null)
-                {
-                    Adopt(value);
-                }
             }
         }
 

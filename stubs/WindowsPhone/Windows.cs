@@ -222,6 +222,21 @@ namespace System.Windows
             }
         }
 
+        /// <summary>
+        /// A single child is replaced: the old one leaves the tree, the new one joins it.
+        /// </summary>
+        internal void Replace(UIElement old, UIElement child)
+        {
+            if (old != null)
+            {
+                Release(old);
+            }
+            if (child != null)
+            {
+                Adopt(child);
+            }
+        }
+
         internal void SetLoaded(bool loaded)
         {
             if (IsLoaded == loaded)
