@@ -159,7 +159,8 @@ namespace PhoneHost
         }
 
         /// <summary>
-        /// Waits until the UI thread has done what is queued so far.
+        /// Waits until the UI thread has done what is queued so far, and what that work queued in turn
+        /// (a tap queues a navigation, whose new page queues its ad views' answers).
         /// </summary>
         public void Settle()
         {
