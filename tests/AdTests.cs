@@ -1,11 +1,7 @@
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using System.Windows.Controls;
-using System.Windows.Threading;
 using MelteRa;
-using Microsoft.Phone.Controls;
 using PhoneHost;
 using Xunit;
 
@@ -113,9 +109,7 @@ namespace Tests
 
             phone.Do("tap Button");
             Assert.Contains("WebBrowser: script eval(history.go(-1))", Device.Output);
-            Dispatcher.UI.Invoke(() => ((ExplorerPage)((PhoneApplicationFrame)System.Windows.Application.Current.RootVisual).Content)
-                .LayoutRoot.Children.OfType<StackPanel>().Single().Children.OfType<Button>().Last().OnTap());
-            phone.Settle();
+            phone.Do("tap 关闭");
             Assert.StartsWith("MainPage", phone.Show());
         }
 

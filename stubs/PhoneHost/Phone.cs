@@ -1,6 +1,6 @@
 // Stand-in for the phone's part in running an app: it creates the app's Application class on the UI
 // thread, raises Launching, navigates the frame to the DefaultTask page of the app's WMAppManifest.xml,
-// then takes the user's gestures: show, tap NAME [URL], select NAME INDEX, back, wait SECONDS, quit.
+// then takes the user's gestures: show, tap NAME|TEXT [URL], select NAME INDEX, back, wait SECONDS, quit.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -171,7 +171,8 @@ namespace PhoneHost
         private UIElement Find(string name)
         {
             FrameworkElement page = (FrameworkElement)mFrame.Content;
-            UIElement found = page.FindName(name) as UIElement ?? All(page).FirstOrDefault(e => e.GetType().Name == name);
+            UIElement found = page.FindName(name) as UIElement ?? All(page).FirstOrDefault(e => e.GetType().Name == name)
+                ?? All(page).FirstOrDefault(e => e is ContentControl ? Equals(((ContentControl)e).Content, name) : e is TextBlock && ((TextBlock)e).Text == name);
             if (found == null)
             {
                 throw new ArgumentException("no element " + name + " on the page");
