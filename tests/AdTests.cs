@@ -37,7 +37,7 @@ namespace Tests
             Device.Until(() => Device.Output.Contains("GHAdSuccess: SmartAd 成功"), "the SmartMad ad");
             Assert.Contains("SmartMad AdView: app smartmad-app, position smartmad-position: ad received", Device.Output);
             Assert.Contains("AdView", phone.Show());
-            Assert.Equal("smartmad-app", StorageUtil.GetAdSettings("smartmad").AppId);
+            Device.Until(() => StorageUtil.GetAdSettings("smartmad").AppId == "smartmad-app", "the stored settings");
 
             int requests = Server.Count("getad unit_id=smartmad");
             phone.Do("tap AdView");
@@ -75,6 +75,8 @@ namespace Tests
             Example.Start();
             Example.Reload("smartmad");
             Device.Until(() => Device.Count("GHAdSuccess: SmartAd 成功") == 1, "the SmartMad ad");
+            // The settings are stored after the ad is shown, so the outage waits for them.
+            Device.Until(() => StorageUtil.GetAdSettings("smartmad").AppId == "smartmad-app", "the stored settings");
 
             TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
             closed.Start();
