@@ -172,7 +172,7 @@ namespace PhoneHost
         {
             FrameworkElement page = (FrameworkElement)mFrame.Content;
             UIElement found = page.FindName(name) as UIElement ?? All(page).FirstOrDefault(e => e.GetType().Name == name)
-                ?? All(page).FirstOrDefault(e => e is ContentControl ? Equals(((ContentControl)e).Content, name) : e is TextBlock && ((TextBlock)e).Text == name);
+                ?? All(page).FirstOrDefault(e => TextOf(e) == name);
             if (found == null)
             {
                 throw new ArgumentException("no element " + name + " on the page");
@@ -192,6 +192,18 @@ namespace PhoneHost
             }
         }
 
+        /// <summary>
+        /// The text an element shows: a text block's text, or a control's content when that is a string.
+        /// </summary>
+        private static string TextOf(FrameworkElement element)
+        {
+            if (element is TextBlock)
+            {
+                return ((TextBlock)element).Text ?? string.Empty;
+            }
+            return element is ContentControl ? ((ContentControl)element).Content as string : null;
+        }
+
         private static void Describe(StringBuilder sb, FrameworkElement element, int depth)
         {
             sb.Append(new string(' ', depth * 2)).Append(element.GetType().Name);
@@ -199,13 +211,10 @@ namespace PhoneHost
             {
                 sb.Append(" #").Append(element.Name);
             }
-            if (element is TextBlock)
+            string text = TextOf(element);
+            if (text != null)
             {
-                sb.Append(" \"").Append(((TextBlock)element).Text).Append('"');
-            }
-            if (element is ContentControl && ((ContentControl)element).Content is string)
-            {
-                sb.Append(" \"").Append(((ContentControl)element).Content).Append('"');
+                sb.Append(" \"").Append(text).Append('"');
             }
             if (element is ToggleButton)
             {
