@@ -52,6 +52,7 @@ namespace Tests
             Assert.Equal(320, info.Width);
             Assert.Equal(50, info.Height);
             Assert.Equal("2", info.ClostBtnStyle);
+            Assert.Equal("1", Headers("G-Style", "{\"cbtn\":1,\"height\":80,\"width\":320}").ClostBtnStyle);
 
             info = Headers("G-AdType", "0");
             Assert.Equal(480, info.Width);

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Windows.Threading;
 using MelteRa;
 using PhoneHost;
 using Xunit;
@@ -56,6 +57,8 @@ namespace Tests
         public void R3_FailuresAreReportedRetriedAndFailedOver()
         {
             Example.Start();
+            bool offUiThread = false;
+            Dispatcher.UI.Invoke(() => Example.Banner().GHAdFailure += (sender, e) => offUiThread |= Thread.CurrentThread.Name != "UI");
             Example.Reload("");
             Device.Until(() => Device.Output.Contains("GHAdFailure: 失败, AdUnitId为空"), "the empty unit's failure");
 
@@ -67,6 +70,7 @@ namespace Tests
             Example.Reload("failover");
             Device.Until(() => Device.Output.Contains("GHAdFailure: SmartAd 失败"), "the SmartMad failure");
             Device.Until(() => Device.Count("GHAdSuccess: Html 成功") > banners, "the ad of G-FailUrl");
+            Assert.False(offUiThread, "GHAdFailure was raised off the UI thread");
         }
 
         [Fact]

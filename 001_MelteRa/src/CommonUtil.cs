@@ -58,8 +58,6 @@ namespace MelteRa
                     _DeviceInfo = new DeviceInfo();
                     _DeviceInfo.Manufacturer = DeviceStatus.DeviceManufacturer;
                     _DeviceInfo.DeviceName = DeviceStatus.DeviceName;
-                    byte[] b = (byte[])DeviceExtendedProperties.GetValue("DeviceUniqueId");
-                    _DeviceInfo.DeviceUniqueId = System.Convert.ToBase64String(b);
                     _DeviceInfo.DeviceFirmwareVersion = DeviceStatus.DeviceFirmwareVersion;
                     _DeviceInfo.DeviceHardwareVersion = DeviceStatus.DeviceHardwareVersion;
                     _DeviceInfo.DeviceTotalMemory = DeviceStatus.DeviceTotalMemory;
@@ -68,7 +66,9 @@ namespace MelteRa
                     _DeviceInfo.OSVersion = Environment.OSVersion.ToString();
                     
                     _DeviceInfo.AppVersion = Classes.AppInfo.GetAppInformation("Version");
-                    
+                    // Read last: without its capability it throws, and the rest is filled by then.
+                    byte[] b = (byte[])DeviceExtendedProperties.GetValue("DeviceUniqueId");
+                    _DeviceInfo.DeviceUniqueId = System.Convert.ToBase64String(b);
                 }
                 catch (Exception)
                 {
@@ -164,9 +164,9 @@ namespace MelteRa
             settingsInfo.ClostBtnStyle = "0";
             if (!String.IsNullOrEmpty(settingsInfo.Style))
             {
-                // A missing cbtn entry gives null and falls back to "0"; a cbtn that ends with a
-                // comma instead of a brace gives an empty string, not "0".
-                settingsInfo.ClostBtnStyle = GetStyleProperty(settingsInfo.Style, "cbtn", 2, '}') ?? "0";
+                // A missing cbtn entry gives null and falls back to "0". The value ends at the
+                // brace when cbtn is the last entry, else at the comma after it.
+                settingsInfo.ClostBtnStyle = (GetStyleProperty(settingsInfo.Style, "cbtn", 2, '}') ?? "0").Split(',')[0];
             }
 
 
@@ -395,16 +395,15 @@ namespace MelteRa
                     keys = keys.Remove(keys.Length - 1);
                 }
             }
-            // The values are appended without URL encoding, so the base64 device id can bring '+',
-            // '/' and '=' into the query string as they are.
+            // The device id and name are URL encoded, since the base64 id can hold '+', '/' and '='.
             url = ConstantStr.GH_WebSite_Url
                 + "getad.php?unit_id=" + unitId
                 + "&client=3" + "&ghver="
                 + ConstantStr.GH_SDK_Version
                 + "&appver=" + mDeviceInfo.AppVersion
-                + "&uuid=" + mDeviceInfo.DeviceUniqueId
+                + "&uuid=" + Uri.EscapeDataString(mDeviceInfo.DeviceUniqueId ?? string.Empty)
                 + "&itype=" + CommonUtil.NetType
-                + "&pmodel=" + mDeviceInfo.DeviceName
+                + "&pmodel=" + Uri.EscapeDataString(mDeviceInfo.DeviceName ?? string.Empty)
                 + "&os_version=" + mDeviceInfo.OSVersion
                 + "&keys=" + keys
                 + "&wprandomnum=" + RandomNum.Next(1, 1000)
@@ -418,7 +417,7 @@ namespace MelteRa
                + "&client=3"
                + "&ghver=" + ConstantStr.GH_SDK_Version
                + "&unit_id=" + unitId
-               + "&uuid=" + mDeviceInfo.DeviceUniqueId
+               + "&uuid=" + Uri.EscapeDataString(mDeviceInfo.DeviceUniqueId ?? string.Empty)
                ;
             return url;
         }
@@ -437,7 +436,7 @@ namespace MelteRa
                 + "&client=3"
                 + "&ghver=" + ConstantStr.GH_SDK_Version
                 + "&unit_id=" + unitId
-                + "&uuid=" + mDeviceInfo.DeviceUniqueId
+                + "&uuid=" + Uri.EscapeDataString(mDeviceInfo.DeviceUniqueId ?? string.Empty)
                 + "&sid=" + sid
                 + "&imps=" + imps
                 + "&clicks=" + clicks

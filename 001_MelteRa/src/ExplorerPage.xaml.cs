@@ -52,6 +52,7 @@ namespace MelteRa
             {
                 mIsBackFromMarket = true;
                 HtmlAdAdapter.GotoMarketPlace(url);
+                e.Cancel = true;
             }
         }
 

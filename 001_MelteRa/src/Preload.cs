@@ -211,10 +211,14 @@ namespace MelteRa
         private void UpdateAdBody(List<string> updateList)
         {
             mUpdateIdList = new List<string>();
-            foreach (string item in updateList)
+            // The bodies arrive on pool threads, so both lists change only under this lock.
+            lock (mUpdateIdList)
             {
-                mUpdateIdList.Add(item);
-                GetBody(item);
+                foreach (string item in updateList)
+                {
+                    mUpdateIdList.Add(item);
+                    GetBody(item);
+                }
             }
         }
 
@@ -252,12 +256,15 @@ namespace MelteRa
 
                 if (string.IsNullOrEmpty(adid)) return;
 
-                if (mUpdateIdList.Contains(adid))
+                lock (mUpdateIdList)
                 {
-                    mUpdateIdList.Remove(adid);
+                    if (mUpdateIdList.Contains(adid))
+                    {
+                        mUpdateIdList.Remove(adid);
+                    }
+                    StorageUtil.AddPreloadAdInfo(adid, str);                      
+                    UpdateLocalInfo(adid);
                 }
-                StorageUtil.AddPreloadAdInfo(adid, str);                      
-                UpdateLocalInfo(adid);
             }
         }
 

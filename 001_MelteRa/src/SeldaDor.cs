@@ -223,6 +223,10 @@ namespace MelteRa
             }
             catch (Exception ex)
             {
+                // A URL that cannot be requested, such as a malformed FailUrl, is handled like a
+                // no-ad result: the timer asks the server again.
+                mIsPreviousTypeNoAd = true;
+                StartTimer();
             }
         }
 
@@ -239,6 +243,7 @@ namespace MelteRa
                 mIsAdSuccessHandled = false;
                 HttpWebRequest request = (HttpWebRequest)result.AsyncState;
                 WebResponse response = request.EndGetResponse(result);
+                if (mResponse != null) { mResponse.Close(); }
                 mResponse = response;
                 mAdSettingsInfo = CommonUtil.GetAdSettingsInfo(response.Headers);
                 SendStatInfo(mAdSettingsInfo);
@@ -303,13 +308,12 @@ namespace MelteRa
                         }
                     });
                     }else {
-                    // HTML banners are skipped entirely with no network. In that case no failure
-                    // is raised, and only the refresh timer below retries.
+                    // HTML banners are not shown with no network. No failure is raised here; the
+                    // refresh timer below is still armed, and its tick counts the ad as failed.
                     NetworkInterfaceType access = NetworkInterface.NetworkInterfaceType;
-                    if (access == NetworkInterfaceType.None) {
-                        return;
+                    if (access != NetworkInterfaceType.None) {
+                        ShowHtmlAd();
                     }
-                    ShowHtmlAd();
                 }
                 
             }
@@ -675,8 +679,14 @@ namespace MelteRa
                     // those paths only wait for the timer.
                     GetAd(mAdSettingsInfo.FailUrl);
                 }
+                // The timer tick and the request callback run on pool threads, so the event is
+                // raised on the UI thread, as the adapters' failures are.
                 if (GHAdFailure != null) {
-                    GHAdFailure(this, args);
+                    if (CommonUtil.IsInUIThread()) {
+                        GHAdFailure(this, args);
+                    } else {
+                        Dispatcher.BeginInvoke(() => GHAdFailure(this, args));
+                    }
                 }
             }
         }

@@ -15,9 +15,10 @@ namespace MelteRa.Adapters
 
         /// <summary>
         /// Static because AirAD events are global. The handlers are attached only once per process
-        /// and stay bound to the first adapter instance.
+        /// and pass each event on to the adapter that last asked for the view.
         /// </summary>
         static bool hasInitHandler = false;
+        static AirAdAdapter mCurrentAdapter;
         /// <summary>
         /// One AirADView is shared by all instances of this adapter, and the AppCode is reset on
         /// every GetAdView.
@@ -32,6 +33,8 @@ namespace MelteRa.Adapters
                     mAirADView = GetAirAdView();
 
                 }
+                mCurrentAdapter = this;
+                AdView = mAirADView;
 
                 #region
                 if (IsDebugMode)
@@ -139,12 +142,12 @@ namespace MelteRa.Adapters
 
         void AirADEventHandlers_AirADContentLoaded(object sender, EventArgs e)
         {
-            AdFullscreenOpend();
+            mCurrentAdapter.AdFullscreenOpend();
         }
 
          void AirADEventHandlers_AirADContentUnloaded(object sender, EventArgs e)
         {
-            AdFullscreenClosed();
+            mCurrentAdapter.AdFullscreenClosed();
         }
 
          void AirADEventHandlers_AirADLoadCompleted(object sender, EventArgs e)
@@ -159,13 +162,13 @@ namespace MelteRa.Adapters
              {
                  
              }
-             AdSuccess();
+             mCurrentAdapter.AdSuccess();
         }
 
 
         private void AirADEventHandlers_AirADClicked(object sender, EventArgs e)
         {
-            AdClick();
+            mCurrentAdapter.AdClick();
 
         }
 
@@ -175,7 +178,7 @@ namespace MelteRa.Adapters
 
         private void AirADEventHandlers_AirADReceivedError(object sender, ReceivedErrorEventArgs e)
         {
-            AdFailure();
+            mCurrentAdapter.AdFailure();
         }
 
 

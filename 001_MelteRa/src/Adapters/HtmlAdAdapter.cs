@@ -188,8 +188,8 @@ namespace MelteRa.Adapters
 
         /// <summary>
         /// Takes the 36 characters after "apps/" or, if that is absent, after "appid=". If neither
-        /// is found, IndexOf gives -1 and the cut starts at position 4 or 5. A URL too short for 36
-        /// characters gives an empty id, and OpenMarketDetail then does nothing.
+        /// is found, or the URL is too short for 36 characters, the id is empty and
+        /// OpenMarketDetail then does nothing.
         /// </summary>
         static  string GetMarketId(string url)
         {
@@ -203,6 +203,10 @@ namespace MelteRa.Adapters
                 {
                     apps = "appid=";
                     applocation = url.IndexOf(apps);
+                }
+                if (applocation == -1)
+                {
+                    return temp;
                 }
 
 

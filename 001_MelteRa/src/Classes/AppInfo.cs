@@ -33,7 +33,10 @@ namespace MelteRa.Classes
                 if (WMAppManifest == null)
                 {
                     StreamResourceInfo s = Application.GetResourceStream(new Uri("WMAppManifest.xml", UriKind.Relative));
-                    WMAppManifest = XDocument.Load(s.Stream);
+                    using (s.Stream)
+                    {
+                        WMAppManifest = XDocument.Load(s.Stream);
+                    }
                 }
                 switch (type)
                 {
