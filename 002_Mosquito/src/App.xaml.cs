@@ -172,6 +172,7 @@ namespace Mosquito
                         //使用 GetResourceStream 方法将应用程序（.xap 文件）内的文件内容作为流来访问
                         StreamResourceInfo fstream = Application.GetResourceStream(new Uri(a, UriKind.Relative));
                         //创建文件
+                        using (fstream.Stream)
                         using (IsolatedStorageFileStream newFile = storage.CreateFile(a))
                         {
                             //2.把文件数据流写入到刚创建好的文件 

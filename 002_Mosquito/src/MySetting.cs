@@ -57,11 +57,14 @@ namespace Mosquito
         {
             get 
             {
-                if (timer == null) timer = new DispatcherTimer();
+                if (timer == null)
+                {
+                    timer = new DispatcherTimer();
+                    timer.Tick += new EventHandler(timer_Tick);
+                }
                 // Interval is rebuilt from Duration on every access, so a saved change applies the
                 // next time the timer is started. Duration 3 gives 03:00:00.
                 timer.Interval = new TimeSpan(Duration,0,0);
-                timer.Tick += new EventHandler(timer_Tick);
                 return timer; 
             }
            
