@@ -430,7 +430,7 @@ namespace MelteRa
         {
             String timeZone = TimeZoneInfo.Local.DisplayName;
             // Local time in the current culture's default format, not a fixed format.
-            String timeZone1 = DateTime.Now.ToString();
+            String localTime = DateTime.Now.ToString();
             String url = ConstantStr.GH_WebSite_Url
                 + "userinfo.php?type=au_end"
                 + "&client=3"
@@ -441,7 +441,7 @@ namespace MelteRa
                 + "&imps=" + imps
                 + "&clicks=" + clicks
                 + "&timezone=" + timeZone
-                + "&time=" + timeZone1;
+                + "&time=" + localTime;
             return url;
         }
         #endregion

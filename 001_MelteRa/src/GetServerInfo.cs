@@ -12,10 +12,10 @@ namespace MelteRa
         {
             UriBuilder uriBuilder = new UriBuilder(url);
             HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(uriBuilder.Uri);
-            request.BeginGetResponse(new AsyncCallback(HandleForecastResponse), request);
+            request.BeginGetResponse(new AsyncCallback(HandleInfoResponse), request);
         }
 
-        private void HandleForecastResponse(IAsyncResult asyncResult)
+        private void HandleInfoResponse(IAsyncResult asyncResult)
         {
             string jasonStr = string.Empty;
             HttpWebRequest request = (HttpWebRequest)asyncResult.AsyncState;

@@ -301,7 +301,7 @@ namespace MelteRa
                 // Writes into the current ring slot Num, then AddGHSettingsNum advances the slot
                 // and saves the counters.
                 string filePath = FormatAdSettingsFilePath(currentNum, unitId);
-                string adSettingsStr = ConvertAdSettingsToJson(adSettingsInfo);
+                string adSettingsStr = ConvertAdSettingsToStr(adSettingsInfo);
                 UpdateStorageFileInfo(filePath, adSettingsStr);
 
                 AddGHSettingsNum(unitId, ghSettingsInfo);
@@ -312,7 +312,7 @@ namespace MelteRa
             }
         }
 
-        private static string ConvertAdSettingsToJson(AdSettingsInfo info)
+        private static string ConvertAdSettingsToStr(AdSettingsInfo info)
         {
             StringBuilder sb = new StringBuilder();
 
@@ -384,7 +384,7 @@ namespace MelteRa
         /// </summary>
         internal static string GetLocalPreloadAdInfoStr()
         {
-            string path = FormatPreloadAdidListUrl();
+            string path = FormatPreloadAdidListPath();
             string retStr = GetStrFromFile(path);
             return retStr; 
         }
@@ -404,7 +404,7 @@ namespace MelteRa
 
             
             {
-                string path = FormatPreloadAdidListUrl();
+                string path = FormatPreloadAdidListPath();
                 DeleteFlieByPath(path);
             }
         }
@@ -412,7 +412,7 @@ namespace MelteRa
 
         internal static void UpdatePreloadAdInfoList(List<PreloadAdInfo> infoList)
         {
-            string path = FormatPreloadAdidListUrl();
+            string path = FormatPreloadAdidListPath();
             
             string retStr = ConvertPreloadAdInfoListToStr(infoList);
             UpdateStorageFileInfo(path, retStr);
@@ -437,7 +437,7 @@ namespace MelteRa
 
 
 
-        private static string FormatPreloadAdidListUrl()
+        private static string FormatPreloadAdidListPath()
         {
             return mDicPath + "/" + mPreloadAdidListFileName;
         }
