@@ -65,7 +65,7 @@ namespace MelteRa
                     _DeviceInfo.ApplicationPeakMemoryUsage = DeviceStatus.ApplicationPeakMemoryUsage;
                     _DeviceInfo.OSVersion = Environment.OSVersion.ToString();
                     
-                    _DeviceInfo.AppVersion = Classes.AppInfo.GetAppInformation("Version");
+                    _DeviceInfo.AppVersion = AppInfo.GetAppInformation(AppInfo.Version);
                     // Read last: without its capability it throws, and the rest is filled by then.
                     byte[] b = (byte[])DeviceExtendedProperties.GetValue("DeviceUniqueId");
                     _DeviceInfo.DeviceUniqueId = System.Convert.ToBase64String(b);

@@ -60,7 +60,7 @@ namespace MelteRa
                            "&check=sha1";
 
             string token = Sha1Cryp(postStr + Key,Key);
-            string url = ConstantStr.GH_WebSite_Url + "preload.php?" + postStr + "&token=" + token;
+            string url = ConstantStr.GH_PreLoad_Url + postStr + "&token=" + token;
 
             return url;
         }
@@ -242,7 +242,7 @@ namespace MelteRa
                            "&check=sha1";
 
             string token = Sha1Cryp(postStr + Key,Key);
-            string url = ConstantStr.GH_WebSite_Url + "preload.php?" + postStr + "&token=" + token;
+            string url = ConstantStr.GH_PreLoad_Url + postStr + "&token=" + token;
 
             return url;
         }

@@ -385,8 +385,7 @@ namespace MelteRa
         internal static string GetLocalPreloadAdInfoStr()
         {
             string path = FormatPreloadAdidListPath();
-            string retStr = GetStrFromFile(path);
-            return retStr; 
+            return GetStrFromFile(path);
         }
 
         /// <summary>
