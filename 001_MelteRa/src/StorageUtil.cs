@@ -12,7 +12,7 @@ namespace MelteRa
     /// </summary>
     internal class StorageUtil
     {
-        static string mDicPath = "GHAdForder";
+        static string mDirectoryPath = "GHAdForder";
         static string mFileName = "GHSettings.txt";
         static string mBackupAdSettingsFileName = "GHAdSettingsFile";
         static string mPreloadAdidListFileName = "GHPreloadAdidList.txt";
@@ -35,11 +35,11 @@ namespace MelteRa
                 {
                     // A missing folder means this is the app's first run on the device, so
                     // IsAppFirstUsed is set even if creating the folder fails.
-                    if (!userStore.DirectoryExists(mDicPath))
+                    if (!userStore.DirectoryExists(mDirectoryPath))
                     {
                         try
                         {
-                           userStore.CreateDirectory(mDicPath);
+                           userStore.CreateDirectory(mDirectoryPath);
                         }
                         catch
                         {
@@ -101,7 +101,7 @@ namespace MelteRa
         /// </summary>
         private static string GetSettingsPath(string unitId)
         {
-            return mDicPath + "/" + unitId + mFileName;
+            return mDirectoryPath + "/" + unitId + mFileName;
         }
 
 
@@ -344,7 +344,7 @@ namespace MelteRa
 
         private static string FormatAdSettingsFilePath(int num, string unitId)
         {
-            return mDicPath + "/" + unitId + mBackupAdSettingsFileName + num + ".txt";
+            return mDirectoryPath + "/" + unitId + mBackupAdSettingsFileName + num + ".txt";
         }
 
 
@@ -438,7 +438,7 @@ namespace MelteRa
 
         private static string FormatPreloadAdidListPath()
         {
-            return mDicPath + "/" + mPreloadAdidListFileName;
+            return mDirectoryPath + "/" + mPreloadAdidListFileName;
         }
 
 
@@ -463,7 +463,7 @@ namespace MelteRa
         /// </summary>
         internal static string FormatProloadAdPath(string adid)
         {
-            return mDicPath + "/" + mPreloadAd + adid + ".txt";
+            return mDirectoryPath + "/" + mPreloadAd + adid + ".txt";
         }
 
 
