@@ -681,11 +681,12 @@ namespace MelteRa
                 }
                 // The timer tick and the request callback run on pool threads, so the event is
                 // raised on the UI thread, as the adapters' failures are.
-                if (GHAdFailure != null) {
+                EventHandler<DescriptionEventArgs> handler = GHAdFailure;
+                if (handler != null) {
                     if (CommonUtil.IsInUIThread()) {
-                        GHAdFailure(this, args);
+                        handler(this, args);
                     } else {
-                        Dispatcher.BeginInvoke(() => GHAdFailure(this, args));
+                        Dispatcher.BeginInvoke(() => handler(this, args));
                     }
                 }
             }
